@@ -72,7 +72,7 @@ namespace DALMELIO.Model.OtherSDK
             #endregion
             #region 进行数据解析
             _thread = new Thread(DataSer);
-            _thread.SetApartmentState(ApartmentState.STA);
+            _thread.TrySetApartmentState(ApartmentState.STA);
             _thread.IsBackground = true;
             _thread.Start();
             #endregion
