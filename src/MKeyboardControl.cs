@@ -98,8 +98,7 @@ namespace DALMELIO.Model.OtherSDK
             }
             if (_thread != null)
             {
-                // Abort is used because DataSer never returns by itself.
-                _thread.Abort();
+                // Clearing _thread ends the DataSer loop of the old thread.
                 _thread = null;
             }
             // Clears buffered text so a restart does not parse leftovers from the previous port.
@@ -108,9 +107,9 @@ namespace DALMELIO.Model.OtherSDK
 
         private void DataSer()
         {
-            // Runs for the life of the object as a background thread and stops only when
-            // StopControl aborts it or the process exits.
-            while (true)
+            // Runs as a background thread while it is still _thread, and stops when StopControl
+            // clears or replaces _thread or the process exits.
+            while (_thread == Thread.CurrentThread)
             {
                 // Holds the same lock as the receive handler so the serial thread cannot append
                 // while this pass reads and trims the buffer.
