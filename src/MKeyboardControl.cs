@@ -131,11 +131,11 @@ namespace DALMELIO.Model.OtherSDK
                             // non-numeric code throws and the empty catch ends the whole pass.
                             MKeyboardData datamodel = new MKeyboardData() { Cmd = int.Parse(vals[1]), Params = vals[2] };
                             OnKeyboardDataReveived(datamodel);
-                            // Each handled message removes exactly 11 characters from the front of
+                            // Each handled message removes exactly 12 characters from the front of
                             // the buffer, so the parse assumes every message is 11 characters
-                            // including its carriage return; a longer one leaves its remainder to
+                            // plus its carriage return; a longer one leaves its remainder to
                             // be read next pass.
-                            sb.Remove(0, 11);
+                            sb.Remove(0, 12);
                         }
                     }
                     catch { }
