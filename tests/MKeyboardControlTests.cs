@@ -47,6 +47,7 @@ namespace DALMELIO.Tests
     {
         private readonly string _dir = Directory.CreateTempSubdirectory().FullName;
         private readonly Process _socat;
+        private static readonly string SettingsFile = Path.Combine(AppContext.BaseDirectory, "Params.ini");
 
         private string Port => Path.Combine(_dir, "port");
 
@@ -66,7 +67,7 @@ namespace DALMELIO.Tests
 
         private static void Settings(params string[] lines)
         {
-            File.WriteAllLines(Path.Combine(AppContext.BaseDirectory, "Params.ini"), lines);
+            File.WriteAllLines(SettingsFile, lines);
         }
 
         /// <summary>
@@ -111,7 +112,7 @@ namespace DALMELIO.Tests
         [Fact]
         public void StartsWithoutThePortRestartsWithItAndStops()
         {
-            File.Delete(Path.Combine(AppContext.BaseDirectory, "Params.ini"));
+            File.Delete(SettingsFile);
             new MKeyboardControl().Dispose();
 
             Settings("Keyboard_com=" + Port + "-missing");
