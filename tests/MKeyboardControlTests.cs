@@ -51,10 +51,12 @@ namespace DALMELIO.Tests
 
         private string Port => Path.Combine(_dir, "port");
 
+        private string Keys => Path.Combine(_dir, "keys");
+
         public MKeyboardControlTests()
         {
-            _socat = Process.Start("socat", $"pty,raw,echo=0,link={Port} pty,raw,echo=0,link={_dir}/keys");
-            for (int i = 0; i < 100 && !File.Exists(_dir + "/keys"); i++) Thread.Sleep(50);
+            _socat = Process.Start("socat", $"pty,raw,echo=0,link={Port} pty,raw,echo=0,link={Keys}");
+            for (int i = 0; i < 100 && !File.Exists(Keys); i++) Thread.Sleep(50);
             Settings("Keyboard_com=" + Port);
         }
 
@@ -77,7 +79,7 @@ namespace DALMELIO.Tests
         {
             foreach (string text in writes)
             {
-                File.WriteAllText(_dir + "/keys", text);
+                File.WriteAllText(Keys, text);
                 Thread.Sleep(30);
             }
         }
