@@ -126,16 +126,17 @@ namespace DALMELIO.Model.OtherSDK
                         for (int i = 0; i < list.Count; i++)
                         {
                             var vals = list[i].Split(',');
+                            // Each message removes exactly 12 characters from the front of the
+                            // buffer before it is handled, so one that fails is not read again; the
+                            // parse assumes every message is 11 characters plus its carriage
+                            // return, and a longer one leaves its remainder to be read next pass.
+                            sb.Remove(0, 12);
                             // Fields are comma separated with the command code in the second field
                             // and its parameter in the third; a message with fewer fields or a
-                            // non-numeric code throws and the empty catch ends the whole pass.
+                            // non-numeric code throws and the empty catch ends the pass, and the
+                            // messages after it are handled next pass.
                             MKeyboardData datamodel = new MKeyboardData() { Cmd = int.Parse(vals[1]), Params = vals[2] };
                             OnKeyboardDataReveived(datamodel);
-                            // Each handled message removes exactly 12 characters from the front of
-                            // the buffer, so the parse assumes every message is 11 characters
-                            // plus its carriage return; a longer one leaves its remainder to
-                            // be read next pass.
-                            sb.Remove(0, 12);
                         }
                     }
                     catch { }
