@@ -121,16 +121,15 @@ namespace DALMELIO.Model.OtherSDK
                         var list = data.Split('\r').ToList();
                         // Only pieces of at least 11 characters count as messages; shorter
                         // fragments, including a partial tail still arriving, are dropped from
-                        // this pass but stay in the buffer.
+                        // this pass, and those before a message are removed with it.
                         list.RemoveAll(x => x.Length < 11);
                         for (int i = 0; i < list.Count; i++)
                         {
                             var vals = list[i].Split(',');
-                            // Each message removes exactly 12 characters from the front of the
-                            // buffer before it is handled, so one that fails is not read again; the
-                            // parse assumes every message is 11 characters plus its carriage
-                            // return, and a longer one leaves its remainder to be read next pass.
-                            sb.Remove(0, 12);
+                            // Each message is removed from the front of the buffer, up to and
+                            // including its carriage return, before it is handled, so one that
+                            // fails is not read again.
+                            sb.Remove(0, sb.ToString().IndexOf('\r', sb.ToString().IndexOf(list[i])) + 1);
                             // Fields are comma separated with the command code in the second field
                             // and its parameter in the third; a message with fewer fields or a
                             // non-numeric code throws and the empty catch ends the pass, and the

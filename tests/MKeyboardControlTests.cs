@@ -102,7 +102,7 @@ namespace DALMELIO.Tests
             var expected = new List<string>();
             using (var keyboard = new MKeyboardControl { RelationEncoder = camera })
             {
-                for (int i = 1; i <= 14; i++)
+                for (int i = 99; i <= 112; i++)
                 {
                     Send($"00,86,{i:00},00\r");
                     expected.Add("Up " + i);
