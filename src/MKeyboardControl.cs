@@ -119,9 +119,11 @@ namespace DALMELIO.Model.OtherSDK
                     {
                         var data = sb.ToString();
                         var list = data.Split('\r').ToList();
-                        // Only pieces of at least 11 characters count as messages; shorter
-                        // fragments, including a partial tail still arriving, are dropped from
-                        // this pass, and those before a message are removed with it.
+                        // The piece after the last carriage return is a message still arriving
+                        // and stays in the buffer for a later pass. Of the rest, only pieces of at
+                        // least 11 characters count as messages; shorter fragments are dropped
+                        // from this pass and removed with the message after them.
+                        list.RemoveAt(list.Count - 1);
                         list.RemoveAll(x => x.Length < 11);
                         for (int i = 0; i < list.Count; i++)
                         {

@@ -90,7 +90,7 @@ namespace DALMELIO.Tests
             var camera = new RecordingCamera();
             using (var keyboard = new MKeyboardControl { RelationEncoder = camera })
             {
-                Send("01,96,05,01\r", "01,87,03,01\r01,88,07,01\r01,75,01,01\r", "01,96,ab,01\r", "01,89,02,01\r", "01,96,05");
+                Send("01,96,05,01", "\r", "01,87,03,01\r01,88,07,01\r01,75,01,01\r", "01,96,ab,01\r", "01,89,02,01\r", "01,96,05");
                 Assert.Equal(new[] { "CameraZoom 15", "Down -3", "Right 7", "Left -2" }, camera.Calls(4));
             }
         }
