@@ -168,22 +168,22 @@ namespace DALMELIO.Model.OtherSDK
                     type = PTZControlTypes.CameraZoom;
                     // Zoom, focus and the two adjust codes scale the keyboard value by three, so a
                     // parameter of 5 sends 15.
-                    val = (int.Parse(param)) * 3;
+                    val = int.Parse(param) * 3;
                     RelationEncoder.EncoderCtrl.PTZCtrl.PTZAdjustSet(type, val);
                     break;
                 case 97:
                     type = PTZControlTypes.FocusAjust;
-                    val = (int.Parse(param)) * 3;
+                    val = int.Parse(param) * 3;
                     RelationEncoder.EncoderCtrl.PTZCtrl.PTZAdjustSet(type, val);
                     break;
                 case 98:
                     type = PTZControlTypes.LUAjust;
-                    val = (int.Parse(param)) * 3;
+                    val = int.Parse(param) * 3;
                     RelationEncoder.EncoderCtrl.PTZCtrl.PTZAdjustSet(type, val);
                     break;
                 case 99:
                     type = PTZControlTypes.LRAjust;
-                    val = (int.Parse(param)) * 3;
+                    val = int.Parse(param) * 3;
                     RelationEncoder.EncoderCtrl.PTZCtrl.PTZAdjustSet(type, val);
                     break;
                 case 86:
